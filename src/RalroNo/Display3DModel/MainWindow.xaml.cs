@@ -363,14 +363,14 @@ namespace Display3DModel
         // Select the right COM port
         private void portComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            serialPort1.PortName = portComboBox.Text;
+            serialPort1.PortName = (string)portComboBox.SelectedItem;
         }
 
         // Set the correct baud rate
         private void RateComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             int temp;
-            if (!Int32.TryParse(RateComboBox.Text, out temp))
+            if (!Int32.TryParse((string)((ComboBoxItem)RateComboBox.SelectedItem).Content, out temp))
                 return;// it isn't a number - do nothing.
 
             serialPort1.BaudRate = temp;
