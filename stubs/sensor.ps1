@@ -12,7 +12,7 @@ try
 {
     while ($null -ne ($line = [Console]::In.ReadLine()))
     {
-        $values = $line.Split(@(' '), [StringSplitOptions]::RemoveEmptyEntries)
+        $values = $line.Split([char[]]' ', [StringSplitOptions]::RemoveEmptyEntries)
         if ($values.Length -ne 2) { continue } # not azimuth and pitch - write nothing
 
         $serial.Write("START" + "PITCH: " + $values[1] + "`r`n" + "AZIMUTH: " + $values[0] + "`r`n" + "STOP")
