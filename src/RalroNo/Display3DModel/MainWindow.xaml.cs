@@ -84,7 +84,7 @@ namespace Display3DModel
                 int bytes = sp.Read(buf, 0, 512);
 
                 if (!this.Dispatcher.CheckAccess())
-                    this.Dispatcher.Invoke(DispatcherPriority.Background, new UpdateUiTextDelegate(WriteData), buf);
+                    this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new UpdateUiTextDelegate(WriteData), buf);
                 else
                     WriteData(buf);
             }
@@ -136,6 +136,9 @@ namespace Display3DModel
 
                     if (!Double.TryParse(splitArray[2], NumberStyles.Number, CultureInfo.InvariantCulture, out d))
                         return;// not a number - do nothing
+
+                    // keep the reading within 180 degrees of the last one, so the average does not jump at 0/360
+                    d = dataz[0] + Math.IEEERemainder(d - dataz[0], 360);
 
                     d = MovingAverage(d);
 
@@ -253,6 +256,8 @@ namespace Display3DModel
 
             this.matrix.Translate(Xaxis);
 
+            Xaxis.X = 1; // Xaxis is also the pitch axis
+
             this.device3D.Transform = new System.Windows.Media.Media3D.MatrixTransform3D(this.matrix);
         }
 
@@ -331,7 +336,7 @@ namespace Display3DModel
                     Thread serialClose = new Thread(new ThreadStart(serialPort1.Dispose));
                     serialClose.Start();
 
-                    while (serialPort1.IsOpen) { }
+                    while (serialPort1.IsOpen) { Thread.Sleep(1); }
 
                     serialClose.Abort();
                 }
@@ -354,7 +359,7 @@ namespace Display3DModel
                 serialClose.Start();
 
                 // Abort the serial port in case of freezing
-                while (serialPort1.IsOpen) { }
+                while (serialPort1.IsOpen) { Thread.Sleep(1); }
 
                 serialClose.Abort();
             }
@@ -363,6 +368,9 @@ namespace Display3DModel
         // Select the right COM port
         private void portComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (serialPort1.IsOpen)
+                return;// the open port keeps its name until Disconnect
+
             serialPort1.PortName = (string)portComboBox.SelectedItem;
         }
 
