@@ -97,27 +97,27 @@ namespace Display3DModel
         // Write data read from serial port to text box, parse it and move 3d model
         private void WriteData(Char[] buf)
         {
-            string temp2 = "";
+            string data = "";
 
-            string temp = new string(buf);
+            string text = new string(buf);
 
-            string[] splitArray = temp.Split(new string[] { "START", "STOP" }, StringSplitOptions.None);
+            string[] splitArray = text.Split(new string[] { "START", "STOP" }, StringSplitOptions.None);
 
             if (splitArray.Length >= 3)
             {
                 if (splitArray[1] != "")
-                    temp2 = splitArray[1];
+                    data = splitArray[1];
                 else
-                    temp2 = splitArray[2];
+                    data = splitArray[2];
             }
 
-            if (temp2 != "")
+            if (data != "")
             {
                 //Show data part of incoming string on textbox
-                this.textBox2.Text = temp2;
+                this.textBox2.Text = data;
 
                 //Move 3D object based on the incoming data
-                Move_3DO(temp2);
+                Move_3DO(data);
 
             }
         }
@@ -187,7 +187,7 @@ namespace Display3DModel
         // Fetch the specified model and return model3D
         private Model3D Display3d(string path)
         {
-            Model3DGroup gimDisplay3d = null;
+            Model3DGroup modelGroup = null;
             Model3D device = null;
             try
             {
@@ -197,14 +197,14 @@ namespace Display3DModel
                 ModelImporter importer = new ModelImporter();
 
                 //Load the 3D model file.
-                gimDisplay3d = importer.Load(path);
+                modelGroup = importer.Load(path);
 
-                device = gimDisplay3d.Children[0];
+                device = modelGroup.Children[0];
 
                 //Change the color of the 3D model.
-                GeometryModel3D device1 = device as GeometryModel3D;
+                GeometryModel3D deviceGeometry = device as GeometryModel3D;
                 DiffuseMaterial myMaterial = new DiffuseMaterial(new SolidColorBrush(Colors.DarkGray));
-                device1.Material = myMaterial;
+                deviceGeometry.Material = myMaterial;
 
             }
             catch (Exception ex)
@@ -285,10 +285,10 @@ namespace Display3DModel
 
             try
             {
-                int temp;
-                if (!Int32.TryParse(this.RateComboBox.Text, out temp))
-                    temp = 9600;
-                serialPort1.BaudRate = temp; // Set the BaudRate
+                int baudRate;
+                if (!Int32.TryParse(this.RateComboBox.Text, out baudRate))
+                    baudRate = 9600;
+                serialPort1.BaudRate = baudRate; // Set the BaudRate
                 serialPort1.PortName = this.portComboBox.Text; // Set the PortNumber
                 serialPort1.Open();  // Open the serial port
             }
@@ -377,11 +377,11 @@ namespace Display3DModel
         // Set the correct baud rate
         private void RateComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            int temp;
-            if (!Int32.TryParse((string)((ComboBoxItem)RateComboBox.SelectedItem).Content, out temp))
+            int baudRate;
+            if (!Int32.TryParse((string)((ComboBoxItem)RateComboBox.SelectedItem).Content, out baudRate))
                 return;// it isn't a number - do nothing.
 
-            serialPort1.BaudRate = temp;
+            serialPort1.BaudRate = baudRate;
         }
 
         // Create a line between two points and add it to the view port
