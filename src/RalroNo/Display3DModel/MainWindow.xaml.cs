@@ -81,7 +81,7 @@ namespace Display3DModel
 
             try
             {
-                int bytes = sp.Read(buf, 0, 512);
+                sp.Read(buf, 0, buf.Length);
 
                 if (!this.Dispatcher.CheckAccess())
                     this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new UpdateUiTextDelegate(WriteData), buf);
@@ -203,8 +203,7 @@ namespace Display3DModel
 
                 //Change the color of the 3D model.
                 GeometryModel3D deviceGeometry = device as GeometryModel3D;
-                DiffuseMaterial myMaterial = new DiffuseMaterial(new SolidColorBrush(Colors.DarkGray));
-                deviceGeometry.Material = myMaterial;
+                deviceGeometry.Material = new DiffuseMaterial(new SolidColorBrush(Colors.DarkGray));
 
             }
             catch (Exception ex)
